@@ -1,5 +1,5 @@
 using ELLEDEX.CharacterCreation.Items;
-using MM.PlayerProgression;
+using ELLEDEX.PlayerProgression;
 using LB_Utility.Unity;
 using UnityEngine;
 

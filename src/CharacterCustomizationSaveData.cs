@@ -5,7 +5,7 @@ using LB_Utility.Unity.EasySave3;
 using System;
 using Sirenix.OdinInspector;
 using ELLEDEX.CharacterCreation.Items;
-using MM.SaveLoad;
+using ELLEDEX.SaveLoad;
 using UnityEngine.Serialization;
 
 namespace ELLEDEX.CharacterCreation

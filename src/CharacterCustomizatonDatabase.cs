@@ -4,10 +4,9 @@ using System.Linq;
 using Sirenix.OdinInspector;
 using ELLEDEX.CharacterCreation.Items;
 using System.Collections.Generic;
-using MM.Database;
-using MM.Utility.CustomAttributes;
+using ELLEDEX.Database;
 using LB_Utility.Extensions;
-using MM.PlayerProgression;
+using ELLEDEX.PlayerProgression;
 
 namespace ELLEDEX.CharacterCreation
 {

@@ -153,7 +153,7 @@ namespace ELLEDEX.CharacterCreation.Character
 			SetIdlePose(_customizationData.IdlePose, _bIngame); //? only change / save idle pose in pause menu
 			// Passes false because the body renderers are skinned later by the outfit slots, which
 			// get s_bodySkinPropertyBlock in SetOutfitItemVariant.
-			SetSkinColor(_customizationData.m_v2SkinColorSliderValues.GetSkinColor(), false);
+			SetSkinColor(CharacterCustomizationItemContainer.GetSkinColor(_customizationData.m_v2SkinColorSliderValues), false);
 			// The relative size, clamped to 0..1, is mapped to an absolute size and then scaled.
 			// For example, a mapped size of (1, 1.1) with a multiplier of 0.9 gives (0.9, 0.99).
 			SetBodySize(CharacterCustomizationItemContainer.v2GetAbsoluteBodySize(_customizationData.m_v2RelativeBodySize) * _customizationData.m_fBodySizeMultiplier);
@@ -352,7 +352,7 @@ namespace ELLEDEX.CharacterCreation.Character
 		/// </summary>
 		internal void UpdatePropertyBlocks(CharacterCustomizationSaveData _customizationData)
 		{
-			var skinColor = _customizationData.m_v2SkinColorSliderValues.GetSkinColor();
+			var skinColor = CharacterCustomizationItemContainer.GetSkinColor(_customizationData.m_v2SkinColorSliderValues);
 			s_bodySkinPropertyBlock.SetColor(s_iSkinColorProperty, skinColor);
 			
 			s_hairPropertyBlock.SetColor(s_iBaseHairColorProperty, _customizationData.m_baseHairColor);

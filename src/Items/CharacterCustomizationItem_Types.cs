@@ -1,14 +1,11 @@
-using Loca;
 using System;
 using System.Collections.Generic;
-using Database;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Object = UnityEngine.Object;
 using Sirenix.OdinInspector;
 using UnityEngine.Localization;
 using MagicaCloth;
-using LoaderUtility;
 
 namespace ELLEDEX.CharacterCreation.Items
 {

@@ -1,4 +1,3 @@
-using LB_Utility.Extensions.AddressableExtensions;
 using MagicaCloth;
 using ELLEDEX.CharacterCreation.Character;
 using System.Collections.Generic;
