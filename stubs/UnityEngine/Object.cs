@@ -88,7 +88,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (field.IsInitOnly || field.IsLiteral || field.IsNotSerialized) continue;
+                        if (field.IsInitOnly || field.IsLiteral || (field.Attributes & FieldAttributes.NotSerialized) != 0) continue;
                         if (typeof(Delegate).IsAssignableFrom(field.FieldType)) continue;
                         if (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) liFields.Add(field);
                     }
