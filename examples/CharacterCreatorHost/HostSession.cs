@@ -37,6 +37,8 @@ namespace ELLEDEX.CharacterCreation.Host
 		#region Member Fields
 		private readonly GameAssets m_assets = GameAssets.Instance;
 		private readonly StringBuilder m_sbOutput = new StringBuilder();
+		/// <summary>What a command shows once its frame is finished, when its destroys have happened.</summary>
+		private readonly List<Action> m_liPrintAfterFrame = new List<Action>();
 		private CharacterCreatorCamera m_creatorCamera;
 		private int m_iCharacters;
 		private string m_strChosenCharacter;
@@ -156,6 +158,19 @@ namespace ELLEDEX.CharacterCreation.Host
 			GameObject goAvatar = Addressables.InstantiateAsync(m_assets.strAvatarKey).WaitForCompletion();
 			goAvatar.GetComponent<AutoLoadCharacterConfiguration>().SetConfigExternal(AvatarConfiguration);
 			Avatar = goAvatar.GetComponent<CustomizableCharacter>();
+			Avatar.OnCustomizationFinished += OnAvatarCustomizationFinished;
+		}
+
+		/// <summary>
+		/// A reverted customization has put the snapshot back into the avatar's configuration; the
+		/// game shows it again.
+		/// </summary>
+		private void OnAvatarCustomizationFinished(FinishCustomizationMode _eFinishMode)
+		{
+			if (_eFinishMode == FinishCustomizationMode.RevertChanges)
+			{
+				Avatar.LoadConfiguration(AvatarConfiguration, true);
+			}
 		}
 
 		internal CharacterCustomizationSaveData LoadSavedCharacter(string _strCharacterName)
@@ -187,6 +202,7 @@ namespace ELLEDEX.CharacterCreation.Host
 		internal string Execute(string _strCommandLine)
 		{
 			m_sbOutput.Clear();
+			m_liPrintAfterFrame.Clear();
 			m_strLastError = null;
 			string[] arWords = _strCommandLine.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
 			if (arWords.Length == 0)
@@ -201,6 +217,7 @@ namespace ELLEDEX.CharacterCreation.Host
 				{
 					EngineLoop.RunFrame();
 				}
+				m_liPrintAfterFrame.ForEach(x => x());
 			}
 			catch (Exception exception) when (exception is ArgumentException || exception is FormatException || exception is IndexOutOfRangeException)
 			{
@@ -219,7 +236,7 @@ namespace ELLEDEX.CharacterCreation.Host
 					RequireLibrary();
 					library.LoadCharacterLibrary(Enum.Parse<CharacterLibraryContext>(_strArguments, true));
 					CharacterLibraryManager.AddLibraryInitializedListener(() => CharacterLibraryManager.Instance.EnterLibrary());
-					PrintLibrary();
+					m_liPrintAfterFrame.Add(PrintLibrary);
 					break;
 				case "next":
 				case "prev":
@@ -242,7 +259,7 @@ namespace ELLEDEX.CharacterCreation.Host
 				case "new":
 					RequireLibrary();
 					library.CreateNewCharacter();
-					PrintSession();
+					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "random":
 					RequireSession();
@@ -254,7 +271,7 @@ namespace ELLEDEX.CharacterCreation.Host
 						case "headstyle": creator.RandomizeHeadStyle(); break;
 						default: throw new ArgumentException("random takes body, head, bodystyle or headstyle");
 					}
-					PrintSession();
+					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "set":
 					RequireSession();
@@ -263,27 +280,27 @@ namespace ELLEDEX.CharacterCreation.Host
 				case "skin":
 					RequireSession();
 					creator.SetSkinColorValues(fParse(_arArguments[0]), fParse(_arArguments[1]));
-					PrintSession();
+					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "body":
 					RequireSession();
 					creator.SetRelativeBodySize(fParse(_arArguments[0]), fParse(_arArguments[1]));
-					PrintSession();
+					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "head":
 					RequireSession();
 					creator.SetRelativeHeadSize(fParse(_arArguments[0]), fParse(_arArguments[1]));
-					PrintSession();
+					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "eyes":
 					RequireSession();
 					creator.SetEyeColors(ParseColor(_arArguments[0]), ParseColor(_arArguments[_arArguments.Length > 1 ? 1 : 0]));
-					PrintSession();
+					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "hair":
 					RequireSession();
 					creator.SetBaseAndSecondHairColor(ParseColor(_arArguments[0]), ParseColor(_arArguments[_arArguments.Length > 1 ? 1 : 0]));
-					PrintSession();
+					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "name":
 					RequireSession();
@@ -310,7 +327,7 @@ namespace ELLEDEX.CharacterCreation.Host
 					RequireSession();
 					CharacterCustomizationSaveData savedCharacter = LoadSavedCharacter(_strArguments) ?? throw new ArgumentException($"no saved character '{_strArguments}'");
 					creator.LoadConfiguration(savedCharacter, false);
-					PrintSession();
+					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "save":
 				case "play":
@@ -346,7 +363,7 @@ namespace ELLEDEX.CharacterCreation.Host
 						throw new ArgumentException("no avatar in game, or a session is running");
 					}
 					creator.StartCharacterCreation(m_creatorCamera, CharacterCustomizationContext.IngameCustomization, Avatar, AvatarConfiguration);
-					PrintSession();
+					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "reward":
 					m_assets.liRewards.Find(x => x.strGetName() == _strArguments)?.UnlockReward();
@@ -373,9 +390,9 @@ namespace ELLEDEX.CharacterCreation.Host
 					PrintItems(Enum.Parse<ItemCategory>(_strArguments, true));
 					break;
 				case "show":
-					PrintLibrary();
-					PrintSession();
-					PrintCameraInputAndFiles();
+					m_liPrintAfterFrame.Add(PrintLibrary);
+					m_liPrintAfterFrame.Add(PrintSession);
+					m_liPrintAfterFrame.Add(PrintCameraInputAndFiles);
 					break;
 				default:
 					throw new ArgumentException($"unknown command '{_strCommand}'");
@@ -507,7 +524,7 @@ namespace ELLEDEX.CharacterCreation.Host
 				case ItemCategory.Makeup: creator.SetMakeup((TextureArrayCustomizationItemVariant_SO)variant); break;
 				default: creator.SetBodyStyleCustomizationItem(variant, Enum.Parse<BodyStyleCategory>(eCategory.ToString())); break;
 			}
-			PrintSession();
+			m_liPrintAfterFrame.Add(PrintSession);
 		}
 		#endregion Items
 

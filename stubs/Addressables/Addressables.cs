@@ -121,7 +121,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result { get; }
         public AsyncOperationStatus Status { get; }
         public Exception OperationException { get; }
-        public bool IsDone => Status != AsyncOperationStatus.None;
 
         internal AsyncOperationHandle(TObject _result)
         {

@@ -23,7 +23,6 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
     /// <summary>
@@ -66,8 +65,6 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
-        public AnimatorOverrideController() { }
-
         public AnimatorOverrideController(RuntimeAnimatorController controller)
         {
             runtimeAnimatorController = controller;
@@ -92,17 +89,9 @@ namespace UnityEngine
             }
         }
 
-        public int overridesCount => animationClips.Length;
-
         public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
         {
             foreach (KeyValuePair<AnimationClip, AnimationClip> pair in overrides) this[pair.Key] = pair.Value;
-        }
-
-        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-        {
-            overrides.Clear();
-            foreach (AnimationClip clip in animationClips) overrides.Add(new KeyValuePair<AnimationClip, AnimationClip>(clip, this[clip]));
         }
     }
 
@@ -146,8 +135,6 @@ namespace UnityEngine
             m_hsTriggers.Add(id);
         }
 
-        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-
         public void ResetTrigger(int id) => m_hsTriggers.Remove(id);
 
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration)
@@ -182,7 +169,7 @@ namespace UnityEngine
         {
             EnsureInitialized();
             AnimationClip clip = m_currentState == null ? null : m_controller.ResolveClip(m_currentState.m_clip);
-            return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = clip, weight = 1f } };
+            return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = clip } };
         }
 
         /// <summary>One frame: the first transition whose trigger is set fires and uses it up.</summary>

@@ -13,7 +13,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message, Object context = null) => Write(LogType.Log, message);
-        public static void LogWarning(object message, Object context = null) => Write(LogType.Warning, message);
         public static void LogError(object message, Object context = null) => Write(LogType.Error, message);
         public static void LogException(Exception exception, Object context = null) => Write(LogType.Exception, exception);
 
@@ -52,7 +51,6 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float time { get; internal set; }
         public static int frameCount { get; internal set; }
     }
 
@@ -68,7 +66,6 @@ namespace UnityEngine
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
             Time.deltaTime = Time.unscaledDeltaTime = deltaTime;
-            Time.time += deltaTime;
 
             List<MonoBehaviour> liBehaviours = CollectLive<MonoBehaviour>();
             foreach (MonoBehaviour behaviour in liBehaviours)
@@ -211,15 +208,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => s_liScenes.Count;
         public static Scene GetSceneAt(int index) => new Scene(s_liScenes[index]);
-        public static Scene GetActiveScene() => new Scene(s_activeScene);
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            s_activeScene = scene.m_data;
-            return true;
-        }
-
         public static Scene GetSceneByName(string name) => new Scene(s_liScenes.Find(x => x.m_strName == name));
 
         /// <summary>

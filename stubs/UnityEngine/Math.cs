@@ -12,8 +12,6 @@ namespace UnityEngine
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-        public static Vector2 zero => new Vector2(0f, 0f);
-
         public void Set(float newX, float newY) { x = newX; y = newY; }
 
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
@@ -87,19 +85,6 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        /// <summary>Degrees; applied z, then x, then y.</summary>
-        public static Quaternion Euler(float x, float y, float z)
-        {
-            return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        }
-
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
-        {
-            float fHalf = angle * Mathf.Deg2Rad * 0.5f;
-            Vector3 v3Axis = axis.normalized * (float)Math.Sin(fHalf);
-            return new Quaternion(v3Axis.x, v3Axis.y, v3Axis.z, (float)Math.Cos(fHalf));
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
             a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
@@ -170,7 +155,6 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
         public static Color black => new Color(0f, 0f, 0f);
-        public static Color white => new Color(1f, 1f, 1f);
         public static Color blue => new Color(0f, 0f, 1f);
 
         public static bool operator ==(Color lhs, Color rhs) => lhs.r == rhs.r && lhs.g == rhs.g && lhs.b == rhs.b && lhs.a == rhs.a;
@@ -210,7 +194,6 @@ namespace UnityEngine
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
         public static int Max(int a, int b) => Math.Max(a, b);
         public static float Max(float a, float b) => Math.Max(a, b);
-        public static float Abs(float f) => Math.Abs(f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float Repeat(float t, float length) => Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
 
@@ -267,8 +250,6 @@ namespace UnityEngine
     {
         public Vector3 center;
         public Vector3 size;
-
-        public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
     }
 
     public struct LayerMask

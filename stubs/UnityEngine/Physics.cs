@@ -51,7 +51,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public float distance { get; internal set; }
-        public Vector3 point { get; internal set; }
     }
 
     public class Camera : Behaviour
@@ -98,7 +97,7 @@ namespace UnityEngine
                         if (collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore) continue;
                         float fDistance = collider.fIntersect(ray);
                         if (fDistance < 0f || fDistance > maxDistance || (bHit && fDistance >= hitInfo.distance)) continue;
-                        hitInfo = new RaycastHit { collider = collider, distance = fDistance, point = ray.origin + ray.direction * fDistance };
+                        hitInfo = new RaycastHit { collider = collider, distance = fDistance };
                         bHit = true;
                     }
                 }

@@ -5,11 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Texture : Object
-    {
-        public virtual int width { get; }
-        public virtual int height { get; }
-    }
+    public class Texture : Object { }
 
     public class Texture2D : Texture
     {
@@ -24,8 +20,8 @@ namespace UnityEngine
             m_arPixels = new Color[width * height];
         }
 
-        public override int width => m_iWidth;
-        public override int height => m_iHeight;
+        public int width => m_iWidth;
+        public int height => m_iHeight;
 
         public void SetPixel(int x, int y, Color color) => m_arPixels[y * m_iWidth + x] = color;
 
@@ -119,8 +115,6 @@ namespace UnityEngine
         }
 
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(m_propertyBlock);
-
-        public bool HasPropertyBlock() => m_propertyBlock != null && !m_propertyBlock.isEmpty;
     }
 
     public class SkinnedMeshRenderer : Renderer

@@ -37,8 +37,6 @@ namespace UnityEngine
 
         public Vector3 lossyScale => m_tParent == null ? m_v3LocalScale : Vector3.Scale(m_tParent.lossyScale, m_v3LocalScale);
 
-        public Vector3 forward => rotation * Vector3.forward;
-
         public Vector3 TransformPoint(Vector3 position) => this.position + rotation * Vector3.Scale(lossyScale, position);
 
         public Vector3 InverseTransformPoint(Vector3 position)
