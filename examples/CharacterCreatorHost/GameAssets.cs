@@ -28,7 +28,6 @@ namespace ELLEDEX.CharacterCreation.Host
 	{
 		#region Constants
 		internal const int c_iLibraryCharacterLayer = 8;
-		internal static readonly string[] s_arBoneNames = { "Root", "Hips", "Spine", "Chest", "Neck", "Head", "HandL", "LegL", "FootL" };
 		#endregion Constants
 
 		#region Member Fields

@@ -8,7 +8,6 @@ using ELLEDEX.Audio;
 using ELLEDEX.CharacterCreation.Character;
 using ELLEDEX.CharacterCreation.CharacterLibrary;
 using ELLEDEX.CharacterCreation.Items;
-using ELLEDEX.Database;
 using ELLEDEX.InputUtils;
 using ELLEDEX.PlayerProgression;
 using ELLEDEX.SaveLoad;
@@ -366,7 +365,7 @@ namespace ELLEDEX.CharacterCreation.Host
 					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "reward":
-					m_assets.liRewards.Find(x => x.strGetName() == _strArguments)?.UnlockReward();
+					(m_assets.liRewards.Find(x => x.strGetName() == _strArguments) ?? throw new ArgumentException($"no reward '{_strArguments}'")).UnlockReward();
 					Print($"unlocked: {string.Join(", ", m_assets.Database.CachedReferences.Where(x => ProgressionSaveData.bIsNonDefaultCustomizationPieceUnlocked(x.strGuid)).Select(x => ((UnityEngine.Object)x).name))}");
 					break;
 				case "apparelset":

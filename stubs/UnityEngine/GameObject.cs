@@ -30,17 +30,16 @@ namespace UnityEngine
         /// <summary>
         /// A new object joins the active scene; with no scene loaded it is an asset.
         /// </summary>
-        public GameObject(string name) : this(name, false)
-        {
-            PlaceInScene(SceneManager.s_activeScene);
-        }
+        public GameObject(string name) : this(name, true) { }
 
-        internal GameObject(string _strName, bool _bUnused)
+        /// <summary>Instantiate builds its copies outside any scene, then places them.</summary>
+        internal GameObject(string _strName, bool _bJoinActiveScene)
         {
-            name = _strName;
+            this.name = _strName;
             transform = new Transform();
             transform.Attach(this);
             m_liComponents.Add(transform);
+            if (_bJoinActiveScene) PlaceInScene(SceneManager.s_activeScene);
         }
 
         internal void PlaceInScene(SceneData _sceneData)
