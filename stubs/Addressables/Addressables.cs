@@ -32,8 +32,6 @@ namespace UnityEngine.AddressableAssets
             if (strKey != null && s_dictAssets.TryGetValue(strKey, out Object asset))
             {
                 if (asset is TObject result) return new AsyncOperationHandle<TObject>(result);
-                if (asset is GameObject goAsset && goAsset.GetComponent<TObject>() is TObject component) return new AsyncOperationHandle<TObject>(component);
-                if (asset is Component componentAsset && componentAsset.gameObject is TObject goResult) return new AsyncOperationHandle<TObject>(goResult);
             }
             return new AsyncOperationHandle<TObject>(new InvalidKeyException($"No {typeof(TObject).Name} in the catalog under the key '{strKey}'."));
         }

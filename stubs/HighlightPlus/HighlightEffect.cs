@@ -17,16 +17,6 @@ namespace HighlightPlus
         [SerializeField] private Renderer[] m_arRenderers;
 
         /// <summary>
-        /// The highlighted object.
-        /// </summary>
-        public Transform target => m_tTarget;
-
-        /// <summary>
-        /// The renderers the highlight is drawn on.
-        /// </summary>
-        public Renderer[] renderers => m_arRenderers;
-
-        /// <summary>
         /// Sets the highlighted object and its renderers.
         /// </summary>
         public void SetTargets(Transform _tTarget, Renderer[] _arRenderers)

@@ -44,22 +44,11 @@ namespace MagicaCloth
     {
         [SerializeField] private List<ColliderComponent> m_liColliders = new List<ColliderComponent>();
         [SerializeField] private ClothParams m_params = new ClothParams();
-        private bool m_bDisposed;
 
         /// <summary>
         /// The cloth's parameters.
         /// </summary>
         public ClothParams Params => m_params;
-
-        /// <summary>
-        /// The colliders the cloth collides with.
-        /// </summary>
-        public IReadOnlyList<ColliderComponent> Colliders => m_liColliders;
-
-        /// <summary>
-        /// True once <see cref="Dispose"/> ran.
-        /// </summary>
-        public bool IsDisposed => m_bDisposed;
 
         /// <summary>
         /// Adds a collider the cloth collides with, once.
@@ -85,7 +74,6 @@ namespace MagicaCloth
         {
             m_liColliders.Clear();
             m_params.SetInfluenceTarget(null);
-            m_bDisposed = true;
         }
     }
 
@@ -95,11 +83,6 @@ namespace MagicaCloth
     public class MagicaBoneCloth : MonoBehaviour
     {
         [SerializeField] private List<ColliderComponent> m_liColliders = new List<ColliderComponent>();
-
-        /// <summary>
-        /// The colliders the cloth collides with.
-        /// </summary>
-        public IReadOnlyList<ColliderComponent> Colliders => m_liColliders;
 
         /// <summary>
         /// Adds a collider the cloth collides with, once.
@@ -125,17 +108,6 @@ namespace MagicaCloth
     public class MagicaVirtualDeformer : MonoBehaviour
     {
         [SerializeField] private List<Transform> m_liBones = new List<Transform>();
-        private bool m_bDisposed;
-
-        /// <summary>
-        /// The bones that drive the deformer.
-        /// </summary>
-        public IReadOnlyList<Transform> Bones => m_liBones;
-
-        /// <summary>
-        /// True once <see cref="Dispose"/> ran.
-        /// </summary>
-        public bool IsDisposed => m_bDisposed;
 
         /// <summary>
         /// Replaces every bone that is a key of the dictionary by its value.
@@ -156,7 +128,6 @@ namespace MagicaCloth
         public void Dispose()
         {
             m_liBones.Clear();
-            m_bDisposed = true;
         }
     }
 }

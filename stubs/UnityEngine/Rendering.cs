@@ -81,8 +81,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> m_dictValues = new Dictionary<int, object>();
 
-        public bool isEmpty => m_dictValues.Count == 0;
-
         public void SetColor(int nameID, Color value) => m_dictValues[nameID] = value;
         public void SetInt(int nameID, int value) => m_dictValues[nameID] = value;
         public void SetTexture(int nameID, Texture value) => m_dictValues[nameID] = value;
