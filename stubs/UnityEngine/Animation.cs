@@ -46,8 +46,6 @@ namespace UnityEngine
         internal virtual List<(int iFrom, int iTrigger, int iTo)> liTransitions => m_liTransitions;
         internal virtual AnimationClip ResolveClip(AnimationClip _clip) => _clip;
 
-        public AnimationClip[] animationClips => liStates.FindAll(x => x.m_clip != null).ConvertAll(x => x.m_clip).ToArray();
-
         public void AddState(string stateName, AnimationClip clip, params StateMachineBehaviour[] behaviours)
         {
             m_liStates.Add(new State { m_strName = stateName, m_iHash = Animator.StringToHash(stateName), m_clip = clip, m_arBehaviours = behaviours });
