@@ -151,6 +151,7 @@ namespace ELLEDEX.CharacterCreation.Host
 		{
 			m_strChosenCharacter = _strCharacterName;
 			SaveLoadManager.strLastPlayedCharacter = _strCharacterName;
+			CharacterLibraryManager.Instance.SetActiveState(CharacterLibraryManager.ActiveState.Inactive);
 			UnityEngine.Object.Destroy(CharacterLibraryManager.Instance.gameObject);
 
 			AvatarConfiguration = LoadSavedCharacter(_strCharacterName);
@@ -232,8 +233,12 @@ namespace ELLEDEX.CharacterCreation.Host
 			switch (_strCommand)
 			{
 				case "library":
-					RequireLibrary();
-					library.LoadCharacterLibrary(Enum.Parse<CharacterLibraryContext>(_strArguments, true));
+					if (library == null || CharacterLibraryManager.bLibraryInitialized)
+					{
+						throw new ArgumentException("the library is loaded already, or the game has left it");
+					}
+					CharacterLibraryManager.s_strIgnoreCharacterName = _strArguments.Substring(_arArguments[0].Length).Trim();
+					library.LoadCharacterLibrary(Enum.Parse<CharacterLibraryContext>(_arArguments[0], true));
 					CharacterLibraryManager.AddLibraryInitializedListener(() => CharacterLibraryManager.Instance.EnterLibrary());
 					m_liPrintAfterFrame.Add(PrintLibrary);
 					break;
@@ -311,6 +316,7 @@ namespace ELLEDEX.CharacterCreation.Host
 					Print($"name: {creator.CharacterConfiguration.m_strCharacterName}");
 					break;
 				case "focus":
+					RequireCreator();
 					BodyArea eBodyArea = Enum.Parse<BodyArea>(_strArguments, true);
 					if (CharacterCreator.bActive)
 					{
@@ -365,6 +371,7 @@ namespace ELLEDEX.CharacterCreation.Host
 					m_liPrintAfterFrame.Add(PrintSession);
 					break;
 				case "reward":
+					RequireCreator();
 					(m_assets.liRewards.Find(x => x.strGetName() == _strArguments) ?? throw new ArgumentException($"no reward '{_strArguments}'")).UnlockReward();
 					Print($"unlocked: {string.Join(", ", m_assets.Database.CachedReferences.Where(x => ProgressionSaveData.bIsNonDefaultCustomizationPieceUnlocked(x.strGuid)).Select(x => ((UnityEngine.Object)x).name))}");
 					break;
@@ -373,6 +380,7 @@ namespace ELLEDEX.CharacterCreation.Host
 					Print($"{apparelSet.name} unlocked: {apparelSet.bIsSetUnlocked()}");
 					break;
 				case "style":
+					RequireCreator();
 					CustomizationStyleTag eStyleTag = Enum.Parse<CustomizationStyleTag>(_strArguments, true);
 					string strGuid = m_assets.Database.strGetRandomLockedBasicOrSpecialCustomizationPieceWithTag(eStyleTag);
 					(int iUnlocked, int iTotal) = m_assets.Database.GetUnlockedAndTotalBasicSpecialPiecesWithStyleTag(eStyleTag);
@@ -380,12 +388,14 @@ namespace ELLEDEX.CharacterCreation.Host
 					Print($"unlocked {iUnlocked} of {iTotal}");
 					break;
 				case "locked":
+					RequireCreator();
 					foreach (string strLockedGuid in m_assets.Database.GetGUIDsOfLockedPieces())
 					{
 						Print($"{strLockedGuid} {m_assets.Database.GetScriptableObject(strLockedGuid).name}");
 					}
 					break;
 				case "items":
+					RequireCreator();
 					PrintItems(Enum.Parse<ItemCategory>(_strArguments, true));
 					break;
 				case "show":
@@ -400,9 +410,21 @@ namespace ELLEDEX.CharacterCreation.Host
 
 		private static void RequireLibrary()
 		{
-			if (CharacterLibraryManager.Instance == null)
+			if (!CharacterLibraryManager.bLibraryInitialized)
 			{
 				throw new ArgumentException("the character library is not open");
+			}
+		}
+
+		/// <summary>
+		/// The creator, and the customization database that it loads, come with the creator scene
+		/// that the library loads; the scene stays in game.
+		/// </summary>
+		private static void RequireCreator()
+		{
+			if (CharacterCreator.Instance == null)
+			{
+				throw new ArgumentException("the creator scene is not loaded: open the library first");
 			}
 		}
 
@@ -546,7 +568,7 @@ namespace ELLEDEX.CharacterCreation.Host
 			{
 				CustomizableLibraryCharacter libraryCharacter = slot.LibraryCharacter;
 				Vector3 v3Screen = camera.WorldToScreenPoint(slot.transform.position + new Vector3(0f, 1f, 0f));
-				string strCharacter = libraryCharacter == null ? "empty" : $"'{strSlotCharacterName(libraryCharacter)}'{(libraryCharacter.gameObject.activeSelf ? string.Empty : " hidden")}";
+				string strCharacter = libraryCharacter == null ? "empty" : $"'{strSlotCharacterName(libraryCharacter)}'{(libraryCharacter.CustomizableCharacter.gameObject.activeInHierarchy ? string.Empty : " hidden")}";
 				string strEffect = libraryCharacter != null && libraryCharacter.Get<ParticleSystem>("m_vfxDespawn").isPlaying ? " despawn effect playing" : string.Empty;
 				Print($"  anchor {slot.iAnchorIndex}: {slot.name} {strCharacter} screen ({v3Screen.x:F0}, {v3Screen.y:F0}){strEffect}");
 			}

@@ -16,6 +16,8 @@ namespace ELLEDEX.SaveLoad
 		private const string c_strCharacterFolderName = "Characters";
 		private const string c_strCharacterFileExtension = ".es3";
 		private const string c_strCharacterKey = "CharacterCustomization";
+		private const string c_strLastPlayedCharacterFileName = "LastPlayedCharacter.es3";
+		private const string c_strLastPlayedCharacterKey = "LastPlayedCharacter";
 		#endregion Constants
 
 		#region Member Fields
@@ -26,10 +28,33 @@ namespace ELLEDEX.SaveLoad
 		/// </summary>
 		public PromotionItemUnlocker PromotionItemUnlocker => m_promotionItemUnlocker;
 
+		private static string s_strLastPlayedCharacter;
+		private static string s_strLastPlayedCharacterLoadedFromDataPath;
+
 		/// <summary>
-		/// Name of the character played last; the library selects it when it loads.
+		/// Name of the character played last; the library selects it when it loads. It is kept on
+		/// disc under Application.persistentDataPath: written when set, read back when not yet
+		/// read from that folder.
 		/// </summary>
-		public static string strLastPlayedCharacter;
+		public static string strLastPlayedCharacter
+		{
+			get
+			{
+				if (s_strLastPlayedCharacterLoadedFromDataPath != Application.persistentDataPath)
+				{
+					s_strLastPlayedCharacterLoadedFromDataPath = Application.persistentDataPath;
+					s_strLastPlayedCharacter = ES3.Load<string>(c_strLastPlayedCharacterKey, c_strLastPlayedCharacterFileName, null);
+				}
+
+				return s_strLastPlayedCharacter;
+			}
+			set
+			{
+				s_strLastPlayedCharacter = value;
+				s_strLastPlayedCharacterLoadedFromDataPath = Application.persistentDataPath;
+				ES3.Save(c_strLastPlayedCharacterKey, value, c_strLastPlayedCharacterFileName);
+			}
+		}
 
 		/// <summary>
 		/// Folder of the character files; follows Application.persistentDataPath.

@@ -1,8 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using ELLEDEX.CharacterCreation.Host;
-using ELLEDEX.SaveLoad;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -19,7 +19,6 @@ namespace ELLEDEX.CharacterCreation.Tests
 
 		protected HostTestBase()
 		{
-			SaveLoadManager.strLastPlayedCharacter = null;
 			UnityEngine.Random.InitState(7);
 			m_session = new HostSession(m_strSaveFolder);
 		}
@@ -53,6 +52,26 @@ namespace ELLEDEX.CharacterCreation.Tests
 		{
 			m_session.Dispose();
 			m_session = new HostSession(m_strSaveFolder);
+		}
+
+		/// <summary>
+		/// Runs the start as users run it, a process of its own on the same save folder, types the
+		/// commands and returns what it printed.
+		/// </summary>
+		protected string RunProgram(params string[] _arCommands)
+		{
+			ProcessStartInfo startInfo = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", Path.Combine(AppContext.BaseDirectory, "CharacterCreatorHost.dll"))
+			{
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+			};
+			startInfo.Environment[HostSession.c_strSaveFolderVariable] = m_strSaveFolder;
+			using Process process = Process.Start(startInfo);
+			process.StandardInput.Write(string.Join("\n", _arCommands) + "\nquit\n");
+			process.StandardInput.Close();
+			string strOutput = process.StandardOutput.ReadToEnd();
+			process.WaitForExit();
+			return strOutput;
 		}
 
 		protected string CharacterFile(string _strName) => Path.Combine(m_strSaveFolder, "Characters", _strName + ".es3");

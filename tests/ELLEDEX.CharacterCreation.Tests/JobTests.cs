@@ -34,14 +34,20 @@ namespace ELLEDEX.CharacterCreation.Tests
 		public void Job01_LibraryLoadsNewestFirstSelectsLastPlayedAndSlides()
 		{
 			CreateCharacters("Ann", "Ben", "Cid");
-			SaveLoadManager.strLastPlayedCharacter = "Ben";
+			Run("library MainMenu");
+			Run("next");
+			Run("frames 40");
+			Assert.Equal("chosen: Ben", Run("choose").Trim());
+			Restart();
 
-			string strOutput = Run("library MainMenu");
+			string strOutput = RunProgram("library MainMenu");
 
 			Assert.Contains("state=Active characters=3 front=#1", strOutput);
 			Assert.Contains("anchor 1: LibrarySlot(Clone)_4 'Cid'", strOutput);
 			Assert.Contains("anchor 2: LibrarySlot(Clone)_0 'Ben'", strOutput);
 			Assert.Contains("anchor 3: LibrarySlot(Clone)_1 'Ann'", strOutput);
+			Run("library MainMenu");
+			Assert.StartsWith("refused", Run("library MainMenu"));
 			Assert.Equal("front character #2", Run("next").Trim());
 			Assert.StartsWith("refused", Run("prev"));
 			Run("frames 40");
@@ -213,8 +219,10 @@ namespace ELLEDEX.CharacterCreation.Tests
 			Assert.False(CharacterCreator.bActive);
 			Assert.True(File.Exists(CharacterFile("Ann")));
 			Assert.False(libraryCharacter.CustomizableCharacter.gameObject.activeSelf);
-			Assert.True(libraryCharacter.Get<ParticleSystem>("m_vfxDespawn").isPlaying);
-			Assert.Contains("sounds: Teleport Leave", Run("show"));
+			string strOutput = Run("show");
+			Assert.Contains("anchor 2: LibrarySlot(Clone)_0 'Ann' hidden screen", strOutput);
+			Assert.Contains("despawn effect playing", strOutput);
+			Assert.Contains("sounds: Teleport Leave", strOutput);
 		}
 
 		[Fact]
@@ -258,6 +266,7 @@ namespace ELLEDEX.CharacterCreation.Tests
 
 			CustomizableCharacter avatar = m_session.Avatar;
 			Assert.Null(CharacterLibraryManager.Instance);
+			Assert.Contains("input: stack=[]", Run("show"));
 			Assert.NotNull(CharacterCreator.Instance);
 			Assert.NotNull(avatar.GetComponentInChildren<CustomizableFace>());
 			AnimatorOverrideController overrideController = avatar.AnimatorOverrideControllerInstance;
@@ -277,7 +286,7 @@ namespace ELLEDEX.CharacterCreation.Tests
 			Run("customize");
 			Assert.Equal(CharacterCustomizationContext.IngameCustomization, Creator.eContext);
 			Assert.StartsWith("refused", Run("set TorsoClothing Leather Jacket"));
-			Run("reward Rebel Reward");
+			Assert.StartsWith("unlocked: ", Run("reward Rebel Reward"));
 			Run("set TorsoClothing Leather Jacket");
 			Assert.Equal("saved", Run("save").Trim());
 
@@ -289,6 +298,7 @@ namespace ELLEDEX.CharacterCreation.Tests
 		[Fact]
 		public void Job16_RewardUnlocksItsPiecesAndSavesProgression()
 		{
+			Run("library MainMenu");
 			Run("reward Rebel Reward");
 			Restart();
 
@@ -300,6 +310,7 @@ namespace ELLEDEX.CharacterCreation.Tests
 		[Fact]
 		public void Job17_ApparelSetIsUnlockedOnlyWhenEveryPieceIs()
 		{
+			Run("library MainMenu");
 			Assert.Contains("Rebel Basics unlocked: False", Run("apparelset Rebel Basics"));
 
 			Run("reward Rebel Reward");
@@ -311,6 +322,7 @@ namespace ELLEDEX.CharacterCreation.Tests
 		[Fact]
 		public void Job18_StyleTagPicksALockedPieceAndCounts()
 		{
+			Run("library MainMenu");
 			Assert.Contains("unlocked 0 of 3", Run("style Rebellious"));
 			Run("reward Rebel Reward");
 

@@ -28,6 +28,7 @@ namespace ELLEDEX.CharacterCreation.Tests
 		[InlineData(CharacterCustomizationContext.IngameCustomization, true, true, true, true, true)]
 		public void AvailabilityFollowsContextPieceTypeAndUnlocks(CharacterCustomizationContext _eContext, bool _bUnlocked, bool _bDefault, bool _bBasic, bool _bSpecial, bool _bPromotion)
 		{
+			Run("library MainMenu");
 			string[] arNames = { "T-Shirt", "Leather Jacket", "Rocket Boots", "Star Glasses" };
 			if (_bUnlocked)
 			{
@@ -93,6 +94,7 @@ namespace ELLEDEX.CharacterCreation.Tests
 		[Fact]
 		public void SaveDataKeysRoundTripThroughTheDatabase()
 		{
+			Run("library MainMenu");
 			CharacterCustomizationSaveData look = ScriptableObject.CreateInstance<CharacterCustomizationSaveData>();
 			look.Copy(m_session.Assets.DefaultConfigurationFemale, false);
 			look.m_strCharacterName = "Ann";
@@ -150,6 +152,29 @@ namespace ELLEDEX.CharacterCreation.Tests
 		}
 
 		[Fact]
+		public void CommandsAreRefusedUntilTheLibraryHasLoadedTheCreatorScene()
+		{
+			foreach (string strCommand in new[] { "focus Head", "items Hairstyle", "locked", "style Rebellious", "reward Rebel Reward", "new", "choose" })
+			{
+				Assert.StartsWith("refused", Run(strCommand));
+			}
+
+			Assert.False(ProgressionSaveData.bIsNonDefaultCustomizationPieceUnlocked(GameAssets.strGuidOf("Mohawk")));
+			Assert.Contains("state=Active characters=0", Run("library MainMenu"));
+		}
+
+		[Fact]
+		public void TheCharacterToLeaveOutIsMissingFromTheLibrary()
+		{
+			CreateCharacters("Ann", "Ben", "Cid");
+
+			string strOutput = Run("library MainMenu Ann");
+
+			Assert.Contains("characters=2 front=#0", strOutput);
+			Assert.DoesNotContain("'Ann'", strOutput);
+		}
+
+		[Fact]
 		public void UnreadableCharacterFilesAreLeftOut()
 		{
 			CreateCharacters("Ann");
@@ -173,6 +198,7 @@ namespace ELLEDEX.CharacterCreation.Tests
 		[Fact]
 		public void StyleTagsMatchAnyOfAPiecesFlags()
 		{
+			Run("library MainMenu");
 			Assert.Contains("unlocked 0 of 2", Run("style Dark"));
 			string strOutput = Run("style Sporty");
 
@@ -184,6 +210,7 @@ namespace ELLEDEX.CharacterCreation.Tests
 		public void IconsFollowTheBodyTypeForGenderedItemsOnly()
 		{
 			static string strIcon(ICharacterCustomizationGridItem _item, BodyType _eBodyType) => _item.GetIconRef(_eBodyType).AssetGUID;
+			Run("library MainMenu");
 
 			Assert.Equal(GameAssets.strGuidOf("Icon Shy Female"), strIcon(Item<IdlePoseCustomizationItemVariant_SO>("Shy"), BodyType.Female));
 			Assert.Equal(GameAssets.strGuidOf("Icon Shy"), strIcon(Item<IdlePoseCustomizationItemVariant_SO>("Shy"), BodyType.Male));
