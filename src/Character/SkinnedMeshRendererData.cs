@@ -224,7 +224,7 @@ namespace ELLEDEX.CharacterCreation.Character
                 {
                     m_arMaterialInstances[i] = _skinMaterialInstance;
                 }
-                else
+                else if(copyMaterial != null)
                 {
                     // Each copy gets its own instance, so setting textures and keywords does not
                     // change the source's shared material.
@@ -254,8 +254,8 @@ namespace ELLEDEX.CharacterCreation.Character
         private bool bIsSkinMaterial(Material _material)
         {
             // Skin is recognised only by the substring "Skin" in the material name, and the check
-            // is case-sensitive. A null material throws here.
-            return _material.name.Contains("Skin");
+            // is case-sensitive. An empty slot is no skin.
+            return _material != null && _material.name.Contains("Skin");
         }
 
         private void CopyClothData(Cloth _copyFrom, Transform _tBoneRoot)

@@ -216,6 +216,11 @@ namespace ELLEDEX.CharacterCreation.CharacterLibrary
 							// Removing the first element will leave us with an invalid value of 1
 							iSelectedCharacter = 0;
 						}
+						else if (iSelectedCharacter > i)
+						{
+							// The selected character sits behind the removed one and moves down with it
+							iSelectedCharacter--;
+						}
 					}
 				}
 				
@@ -372,9 +377,8 @@ namespace ELLEDEX.CharacterCreation.CharacterLibrary
 		
 		public void DeleteSelectedCharacter()
 		{
-			// The upper bound allows Count itself, which would go past the list end; the
-			// m_iCharacters check covers the empty case.
-			if (m_iCharacters < 1 || m_iFrontCharacterIndex < 0 || m_iFrontCharacterIndex > m_liCharacterConfigurations.Count)
+			// The m_iCharacters check covers the empty case.
+			if (m_iCharacters < 1 || m_iFrontCharacterIndex < 0 || m_iFrontCharacterIndex >= m_liCharacterConfigurations.Count)
 				return;
 
 			CharacterCustomizationSaveData configurationToDelete = m_liCharacterConfigurations[m_iFrontCharacterIndex];

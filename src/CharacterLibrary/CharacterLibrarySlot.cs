@@ -31,9 +31,10 @@ namespace ELLEDEX.CharacterCreation.CharacterLibrary
 			{
 				if (LibraryCharacter != null)
 				{
-					// The reference is not cleared here; it reads as null once Unity has destroyed
-					// the object, which happens at the end of the frame.
+					// Unity destroys the object only at the end of the frame, so the reference is
+					// cleared now and a configuration given later in this frame gets a new character.
 					Destroy(LibraryCharacter.gameObject);
+					LibraryCharacter = null;
 				}
 
 				return;

@@ -129,6 +129,11 @@ namespace ELLEDEX.CharacterCreation.Items
             {
                 m_bDisposed = true;
             }
+            else if (m_bRegisteredSceneUnloadCallback)
+            {
+                UnitySceneManager.RemoveSceneUnloadCallbackListener(this.gameObject.scene, DisposeMagicaComponents);
+                m_bRegisteredSceneUnloadCallback = false;
+            }
 
             if (!Addressables.ReleaseInstance(gameObject))
                 Destroy(gameObject);

@@ -253,6 +253,10 @@ namespace ELLEDEX.CharacterCreation.Tests
 			Assert.False(File.Exists(CharacterFile("Ben")));
 			Assert.True(File.Exists(CharacterFile("Ann")));
 			Assert.Equal("Ann", strFrontName());
+			Library.DeleteSelectedCharacter();
+			Library.CreateNewCharacter();
+			Run("frames 1");
+			Assert.True(Library.FrontCharacterSlot.LibraryCharacter != null);
 		}
 
 		[Fact]
@@ -377,6 +381,10 @@ namespace ELLEDEX.CharacterCreation.Tests
 			Assert.Equal(0.3f, copy.Cloth.damping);
 			Assert.Same(tTargetSpine, copy.Cloth.capsuleColliders[0].transform.parent);
 			Assert.Equal(0.2f, copy.Cloth.capsuleColliders[0].radius);
+
+			source.sharedMaterials = new[] { skinMaterial, null };
+			copy.CopyData(sourceData, tTargetRoot, skinMaterial);
+			Assert.Equal(new[] { skinMaterial, null }, copyRenderer.materials);
 
 			copy.CopyData(null, tTargetRoot, skinMaterial);
 			Assert.False(copyRenderer.enabled);

@@ -167,11 +167,14 @@ namespace ELLEDEX.CharacterCreation.Tests
 		public void TheCharacterToLeaveOutIsMissingFromTheLibrary()
 		{
 			CreateCharacters("Ann", "Ben", "Cid");
+			SaveLoadManager.strLastPlayedCharacter = "Ann";
 
-			string strOutput = Run("library MainMenu Ann");
+			string strOutput = Run("library MainMenu Cid");
 
-			Assert.Contains("characters=2 front=#0", strOutput);
-			Assert.DoesNotContain("'Ann'", strOutput);
+			Assert.Contains("characters=2 front=#1", strOutput);
+			Assert.DoesNotContain("'Cid'", strOutput);
+			Assert.Equal("1 characters", Run("delete").Trim());
+			Assert.False(File.Exists(CharacterFile("Ann")));
 		}
 
 		[Fact]
